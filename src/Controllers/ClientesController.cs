@@ -438,7 +438,7 @@ namespace Facturas.Controllers
                             {
                                 Codigo_Postal = Codigo_Postal.Texto,
                                 Nombre = Nombre.Texto,
-                                Regimen_fiscal_Id = Convert.ToInt32(Regimen.Numero),
+                                RegimenFiscal = Convert.ToInt32(Regimen.Numero),
                                 Rfc = Rfc.Texto,
                                 Telefono = Telefono.Texto,
                                 Registro = DateTime.Now,

@@ -1,10 +1,7 @@
 using Facturas.Classes.Booti;
 using Facturas.Classes.Cotizaciones;
-using Facturas.Classes.Mailing;
-using Facturas.Classes.Utilerias;
 using Facturas.Models;
 using Facturas.Models.Booti;
-using Facturas.Models.Cotizaciones;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using static Facturas.Classes.Booti.ChatReturn;

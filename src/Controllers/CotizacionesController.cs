@@ -1,5 +1,3 @@
-using Facturapi.Net.Models.Request;
-using Facturapi.Net.Resources;
 using Facturas.Classes;
 using Facturas.Classes.Booti;
 using Facturas.Models;
@@ -16,9 +14,7 @@ using System.Transactions;
 
 namespace Facturas.Controllers
 {
-    [Route("api/[controller]")]
-    [ApiController]
-    public class CotizacionesController : ControllerBase
+    public partial class CotizacionesController : ControllerBase
     {
         [HttpPost("[action]")]
         public async Task<IActionResult> Crear([FromBody] ChatBody Body)
@@ -58,7 +54,7 @@ namespace Facturas.Controllers
                     {
                         if (Cotizacion?.FechaCotizacion <= DateTime.Now.AddMinutes(-30))
                         {
-                            var List = await db.T_Cotizaciones_Articulos.Where(u => u.IdCotizacion == Cotizacion.Id).ToListAsync();
+                            var List = await db.T_Cotizaciones_Articulos.Where(u => u.Cotizacion_Id == Cotizacion.Id).ToListAsync();
                             db.T_Cotizaciones_Articulos.RemoveRange(List);
                             await db.SaveChangesAsync();
 
@@ -68,7 +64,7 @@ namespace Facturas.Controllers
 
                         if (Cotizacion is not null)
                         {
-                            var items = await db.T_Cotizaciones_Articulos.Include(u => u.T_Productos).Where(u => u.IdCotizacion == Cotizacion!.Id && u.Eliminado == false).ToListAsync();
+                            var items = await db.T_Cotizaciones_Articulos.Include(u => u.T_Productos).Where(u => u.Cotizacion_Id == Cotizacion!.Id && u.Eliminado == false).ToListAsync();
                             string Img = Functions.Impresion.ImpresionCotizacion(Cotizacion!, items);
 
                             var respImg = await Chatbot.SendImg(Cotizacion!.RemitenteChatbot!, "", "2", Img);
@@ -137,14 +133,14 @@ namespace Facturas.Controllers
                         {
                             List<ChatReturn.Tools.Toolkit> tools = new();
                             List<string> extra = new();
-                            foreach (var item in await db.T_Productos_Atributos.Where(u => u.IdProducto == Convert.ToInt32(Body.entry[0].MessageID)).ToListAsync())
-                                extra.Add(item.Atributo);
+                            foreach (var atributo in await db.T_Productos_Atributos.Where(u => u.IdProducto == Convert.ToInt32(Body.entry[0].Message)).ToListAsync())
+                                extra.Add(atributo.Atributo);
                             tools.Add(new ChatReturn.Tools.Toolkit { name = "add_variacion", description = $"{Body.entry[0].Message} añadido a la cotización", extras = extra.ToArray(), requireConfirmation = false, required = new[] { "Atributo" } });
                             var respon = await Chatbot.SendCtaTools(cotizacion!.RemitenteChatbot!, VariableProducto?.Valor, $"Elige los atributos de: {Producto.Nombre}", $"{Producto.Nombre}\nCantidad: 1", "hola", "cta", Producto.Nombre, tools);
                             if (respon == 200) return Ok();
                         }
 
-                        var item = await db.T_Cotizaciones_Articulos.Where(u => u.IdProducto == Convert.ToInt32(Body.entry[0].Message) && u.IdCotizacion == cotizacion!.Id).FirstOrDefaultAsync();
+                        var item = await db.T_Cotizaciones_Articulos.Where(u => u.Producto_Id == Convert.ToInt32(Body.entry[0].Message) && u.Cotizacion_Id == cotizacion!.Id).FirstOrDefaultAsync();
 
                         int IdInserted;
                         if (item is null)
@@ -173,8 +169,8 @@ namespace Facturas.Controllers
 
                             var cotizacionesArticulo = new T_Cotizaciones_Articulos
                             {
-                                IdCotizacion = cotizacion!.Id,
-                                IdProducto = Convert.ToInt32(Body.entry[0].Message),
+                                Cotizacion_Id = cotizacion!.Id,
+                                Producto_Id = Convert.ToInt32(Body.entry[0].Message),
                                 PrecioUnitario = precio!.Precio,
                                 Cantidad = 1,
                                 AplicaCalculoImpuestosSistema = precio!.AplicaCalculoImpuestosSistema!,
@@ -195,7 +191,7 @@ namespace Facturas.Controllers
                         }
                         else
                         {
-                            Producto = await db.T_Productos.Where(u => u.Id == item!.IdProducto).FirstOrDefaultAsync();
+                            Producto = await db.T_Productos.Where(u => u.Id == item!.Producto_Id).FirstOrDefaultAsync();
 
                             item!.Cantidad = item!.Cantidad + 1;
                             item.Subtotal = item.PrecioUnitario * item.Cantidad;
@@ -228,11 +224,10 @@ namespace Facturas.Controllers
                         var base64 = Convert.ToBase64String(bytes);
 
 
-                        using var distributedTransactionScope = new TransactionScope(TransactionScopeAsyncFlowOption.Enabled);
                         using (var db2 = new FacturasContext())
                         {
                             using var transaction = await db.Database.BeginTransactionAsync();
-                            var List = await db.T_Cotizaciones_Articulos.Where(u => u.IdCotizacion == cotizacion!.Id).ToListAsync();
+                            var List = await db.T_Cotizaciones_Articulos.Where(u => u.Cotizacion_Id == cotizacion!.Id).ToListAsync();
                             var suma = Math.Round(List.Sum(u => u.Subtotal)!.Value, 2);
                             cotizacion!.SubtotalAntesDescuento = (decimal?)Math.Round(suma, 2);
                             cotizacion!.Impuestos = Math.Round((double)((decimal?)Math.Round(List.Sum(u => u.Total)!.Value, 2) - (decimal?)suma)!, 2);
@@ -241,7 +236,6 @@ namespace Facturas.Controllers
                             await db.SaveChangesAsync();
                             await transaction.CommitAsync();
                         }
-                        distributedTransactionScope.Complete();
 
                         string Img = Functions.Impresion.ImpresionCotizacion(cotizacion!, null);
                         var resp1 = await Chatbot.SendImg(cotizacion!.RemitenteChatbot!, "", "2", Img);

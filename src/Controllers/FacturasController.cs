@@ -119,7 +119,7 @@ namespace Facturas.Controllers
 				#endregion
 
 				#region Correos del cliente
-				var correos = await _context.T_Clientes_Correos.Where(u => u.IdCliente == Cliente.Id).ToListAsync() ?? throw new Exception("Correos no encontrados");
+				var correos = await _context.T_Clientes_Correos.Where(u => u.Cliente_Id == Cliente.Id).ToListAsync() ?? throw new Exception("Correos no encontrados");
 				#endregion
 
 				#region Facturas dependiendo si sea de productos o artículos
@@ -293,7 +293,7 @@ namespace Facturas.Controllers
 					Municipality = Cliente.Municipio,
 					State = Cliente.Estado,
 					Country = "Mexico",
-					ZipCode = Cliente.CodigoPostal
+					ZipCode = Cliente.Codigo_Postal
 				};
 
 				Facturapi.Customer Receptor = new()
@@ -319,7 +319,8 @@ namespace Facturas.Controllers
 
 					Models.Facturas.Item productoSat = new()
 					{
-						ProductKey = categorias.FirstOrDefault(u => u.Id == producto.IdCategoria).Clave,
+						Sku = producto.Id.ToString(),
+						ProductKey = categorias.FirstOrDefault(u => u.Id == producto.Categoria_Id).Clave,
 						Description = producto.Nombre.Trim(),
 						UnitKey = unidadProducto,
 						Price = (decimal)(item.Producto.Precio),
@@ -419,7 +420,7 @@ namespace Facturas.Controllers
 					}
 					#endregion
 
-					string Url = $"https://app.example";
+					string Url = Classes.Api.Archivos;
 
 					#region Guardar PDF
 					var Uri = $"{parametro.Api}/invoices";
@@ -434,7 +435,7 @@ namespace Facturas.Controllers
 
 						HttpResponseMessage response = await httpClient.PostAsync($"{Url}/ejemplo/api/Archivo/SubirArchivo", content);
 						var result = await response.Content.ReadAsStringAsync();
-						dynamic? json = System.Text.Json.JsonSerializer.Deserialize<dynamic>(result) ?? throw new Exception("No se pudo desearilizar el json");
+						dynamic? json = JsonConvert.DeserializeObject<System.Dynamic.ExpandoObject>(result) ?? throw new Exception("No se pudo desearilizar el json");
 						using (HttpClient ht = new())
 						{
 							var data = new
@@ -457,7 +458,7 @@ namespace Facturas.Controllers
 
 						HttpResponseMessage response = await httpClient.PostAsync($"{Url}/ejemplo/api/Archivo/SubirArchivo", content);
 						var result = await response.Content.ReadAsStringAsync();
-						dynamic? json = System.Text.Json.JsonSerializer.Deserialize<dynamic>(result) ?? throw new Exception("No se pudo desearilizar el json");
+						dynamic? json = JsonConvert.DeserializeObject<System.Dynamic.ExpandoObject>(result) ?? throw new Exception("No se pudo desearilizar el json");
 						using (HttpClient ht = new())
 						{
 							var data = new

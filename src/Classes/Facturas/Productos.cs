@@ -10,6 +10,11 @@ public class Productos
 
     public string product { get; set; }
 
+    public Response.Articulos Producto { get; set; }
+    public double Cantidad { get; set; }
+    public string Sustituto { get; set; }
+    public string Observaciones { get; set; }
+
     public Productos()
     {
     }
