@@ -15,6 +15,7 @@ su postgres -c "psql -tAc \"SELECT 1 FROM pg_roles WHERE rolname = 'facturas'\""
 bash "$raiz/stubs/certificado.sh" >/dev/null
 export SSL_CERT_FILE="$raiz/stubs/.cert/confianza.pem"
 
+curl -sf http://127.0.0.1:5080/registro >/dev/null && { echo "127.0.0.1:5080 ya esta en uso: detenga el servicio que lo ocupa"; exit 1; }
 dotnet build "$raiz/stubs/Servidor" -v q -nologo >/dev/null
 (cd "$raiz/stubs/Servidor" && exec dotnet bin/Debug/net10.0/Servidor.dll) > "$raiz/stubs/.cert/servidor.log" 2>&1 &
 servidor=$!
