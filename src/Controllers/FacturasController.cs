@@ -99,7 +99,7 @@ namespace Facturas.Controllers
 					});
 				}
 
-				var Consulta = await _context.T_Facturas.Where(u => u.IdCliente == Cliente.Id).Select(u => new Models.T_Facturas()
+				var Consulta = await _context.T_Facturas.Where(u => u.IdCliente == (Cliente == null ? 0 : Cliente.Id)).Select(u => new Models.T_Facturas()
 				{
 					Id = u.Id,
 					Folio = u.Folio,
@@ -185,8 +185,8 @@ namespace Facturas.Controllers
 
 					if (producto != null)
 					{
-						Subtotal = item.Cantidad * (double)producto.Precio;
-						Total = Subtotal * (double)(1 + ((decimal)(producto.Impuesto ?? 0) / 100));
+						Subtotal += item.Cantidad * (double)producto.Precio;
+						Total += item.Cantidad * (double)producto.Precio * (double)(1 + ((decimal)(producto.Impuesto ?? 0) / 100));
 					}
 				}
 				#endregion

@@ -64,11 +64,13 @@ public class FacturasTests(Fabrica Servicio)
         Assert.Equal(46400, Respuesta.GetProperty("total").GetProperty("value").GetInt32());
         var Claves = Respuesta.GetProperty("invoice")[0].GetProperty("Keys");
         var Id = Claves.GetProperty("Id").GetInt32();
+        Assert.Equal((464m, 538.24m), (Claves.GetProperty("SubtotaPesos").GetDecimal(), Claves.GetProperty("Total").GetDecimal()));
         Assert.Equal(("PUE", "99", "G03"), (Claves.GetProperty("Metodo de pago").GetString(), Claves.GetProperty("Forma de pago").GetString(), Claves.GetProperty("Uso").GetString()));
 
         using var db = Fabrica.Db();
         var Factura = await db.T_Facturas.Include(u => u.Facturas_Articulos).SingleAsync(u => u.Id == Id);
         Assert.Equal((Cliente.Id, 2, 1012, 91), (Factura.IdCliente, Factura.IdCajero, Factura.IdUsuario, Factura.IdSucursal));
+        Assert.Equal((464m, 538.24m), (Factura.Subtotal, Factura.Total));
         Assert.Equal([2m, 1m], Factura.Facturas_Articulos.OrderBy(u => u.Id).Select(u => u.Cantidad));
 
         var Registro = await Fabrica.Registro();
@@ -114,6 +116,21 @@ public class FacturasTests(Fabrica Servicio)
         Assert.Equal(HttpStatusCode.InternalServerError, Codigo);
         Assert.Contains($"No se encontró el producto: Serrucho {Marca}", Respuesta.GetProperty("Answers")[0].GetProperty("Text").GetProperty("Text").GetString());
         Assert.Equal(["Producto"], Respuesta.GetProperty("Question").GetProperty("List").GetProperty("Options").EnumerateArray().Select(u => u.GetProperty("Payload").GetString()));
+    }
+
+    [Fact]
+    public async Task ClienteDesconocidoNoGuardaNiFactura()
+    {
+        var Rfc = $"XXX{Marca}ZZZ";
+        using var db = Fabrica.Db();
+        var Facturas = await db.T_Facturas.CountAsync();
+
+        var (Codigo, Respuesta) = await Facturar(Rfc, new { IdSesion = (string)null });
+
+        Assert.Equal(HttpStatusCode.InternalServerError, Codigo);
+        Assert.Equal($"No se encontró el cliente: {Rfc}", Respuesta.GetProperty("Error").GetString());
+        Assert.Equal(Facturas, await db.T_Facturas.CountAsync());
+        Assert.False(De(await Fabrica.Registro(), "customers", u => u.GetProperty("tax_id").GetString() == Rfc).Any());
     }
 
     [Fact]
