@@ -449,7 +449,7 @@ namespace Facturas.Controllers
 
                             await _context.SaveChangesAsync();
 
-                            var _Correos = Correos.Texto.Split('\n');
+                            var _Correos = Correos.Texto.Split('\n', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries);
                             foreach (var item in _Correos)
                             {
                                 var Item = new T_Clientes_Correos

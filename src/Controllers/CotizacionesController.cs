@@ -92,7 +92,7 @@ namespace Facturas.Controllers
                             if (resp1 == 200) return Ok();
                         }
                     }
-                    if (Body.entry[0].Message == VariableProducto?.Valor)
+                    if (Body.entry[0].Message == VariableProducto?.Valor && Cotizacion is not null)
                     {
                         #region ListaProductos
                         List<ChatReturn.Entry._List._Options> options = new();
@@ -126,6 +126,7 @@ namespace Facturas.Controllers
                         if (resp == 200) return Ok();
                     }
 
+                    if (Cotizacion is not null && int.TryParse(Body.entry[0].Message, out _))
                     {
                         var cotizacion = await db.T_Cotizaciones.Where(u => u.RemitenteChatbot == Body.entry[0].From).FirstOrDefaultAsync();
                         var Producto = await db.T_Productos.Where(u => u.Id.ToString() == Body.entry[0].Message).FirstOrDefaultAsync();
@@ -195,7 +196,7 @@ namespace Facturas.Controllers
 
                             item!.Cantidad = item!.Cantidad + 1;
                             item.Subtotal = item.PrecioUnitario * item.Cantidad;
-                            item.Total = item.Subtotal + (item.Subtotal * 0.2m);
+                            item.Total = item.Subtotal + (item.Subtotal * item.PrcImpuesto / 100);
                             db.T_Cotizaciones_Articulos.Update(item);
                             await db.SaveChangesAsync();
 
@@ -227,7 +228,7 @@ namespace Facturas.Controllers
                         using (var db2 = new FacturasContext())
                         {
                             using var transaction = await db.Database.BeginTransactionAsync();
-                            var List = await db.T_Cotizaciones_Articulos.Where(u => u.Cotizacion_Id == cotizacion!.Id).ToListAsync();
+                            var List = await db.T_Cotizaciones_Articulos.Where(u => u.Cotizacion_Id == cotizacion!.Id && u.Eliminado == false).ToListAsync();
                             var suma = Math.Round(List.Sum(u => u.Subtotal)!.Value, 2);
                             cotizacion!.SubtotalAntesDescuento = (decimal?)Math.Round(suma, 2);
                             cotizacion!.Impuestos = Math.Round((double)((decimal?)Math.Round(List.Sum(u => u.Total)!.Value, 2) - (decimal?)suma)!, 2);

@@ -61,7 +61,7 @@ namespace Facturas.Controllers
 				#endregion
 
 				#region Contextos de la base de datos
-				FacturasContext _context = new();
+				using FacturasContext _context = new();
 				#endregion
 
 				#region Lista de conceptos que no se encuentran en la base de datos
@@ -115,7 +115,7 @@ namespace Facturas.Controllers
 						IdFactura = u.IdFactura,
 						IdArchivo = u.IdArchivo
 					}).ToList()
-				}).OrderByDescending(u => u.Id).FirstOrDefaultAsync() ?? throw new Exception($"No se encontró el cliente: {Body.Data.Cliente.RFC}");
+				}).OrderByDescending(u => u.Id).FirstOrDefaultAsync() ?? (Cliente != null ? default(Models.T_Facturas) : throw new Exception($"No se encontró el cliente: {Body.Data.Cliente.RFC}"));
 				#endregion
 
 				#region Correos del cliente
@@ -192,6 +192,12 @@ namespace Facturas.Controllers
 				#endregion
 
 				var parametro = await _context.T_Parametros.FirstOrDefaultAsync() ?? throw new Exception("No existen parametros en la base de datos");
+
+				if (Options != null && Options.Count > 0)
+					throw new Models.Facturas.Exceptions.CrearFactura(Classes.Booti.ChatReturn.GetSync(
+						new() { Content = $"Espera, estoy teniendo un problema al buscar los siguientes conceptos" },
+						Options,
+						".\nDime, podrías ayudarme con ello"));
 
 				Models.T_Facturas factura;
 
@@ -339,7 +345,7 @@ namespace Facturas.Controllers
 					if (Cliente.RegimenFiscal != 1 && Cliente.RegimenFiscal != 3 && Cliente.RegimenFiscal != 4 && Cliente.RegimenFiscal != 5 && Cliente.RegimenFiscal != 6 && Cliente.RegimenFiscal != 7 && Cliente.RegimenFiscal != 9 && Cliente.RegimenFiscal != 10 && Cliente.RegimenFiscal != 11 && Cliente.RegimenFiscal != 13 && Cliente.RegimenFiscal != 22 && Cliente.RegimenFiscal != 26 && Cliente.RegimenFiscal != 30)
 						isr = (decimal)((double)productoSat.Price * (double)productoSat.Quantity / 1.16 * 0.0125);
 
-					subtotal += ((productoSat.Price * productoSat.Quantity) - isr) / ((1 * productoSat.Quantity) + productoSat.Quantity);
+					subtotal += ((productoSat.Price * productoSat.Quantity) - isr) / (decimal)1.16;
 					total += (productoSat.Price * productoSat.Quantity) - isr;
 				}
 
@@ -361,12 +367,6 @@ namespace Facturas.Controllers
 						}
 					}
 				];
-
-				if (Options != null && Options.Count > 0)
-					throw new Models.Facturas.Exceptions.CrearFactura(Classes.Booti.ChatReturn.GetSync(
-						new() { Content = $"Espera, estoy teniendo un problema al buscar los siguientes conceptos" },
-						Options,
-						".\nDime, podrías ayudarme con ello"));
 
 				Facturapi.Invoice invoice = new()
 				{
@@ -445,7 +445,7 @@ namespace Facturas.Controllers
 								IdFactura = factura.Id
 							};
 							var respuestaGuardado = ht.PostAsJsonAsync($"{Url}/ejemplo/api/Factura/GuardarArchivo", data);
-							var Result = respuestaGuardado.Result.Content.ReadAsStringAsync();
+							var Result = respuestaGuardado.Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
 							if (Result.Status == TaskStatus.Faulted)
 								throw new Exception(Result.Exception.InnerException?.ToString());
 						}
@@ -468,7 +468,7 @@ namespace Facturas.Controllers
 								IdFactura = factura.Id
 							};
 							var respuestaGuardado = ht.PostAsJsonAsync($"{Url}/ejemplo/api/Factura/GuardarArchivo", data);
-							var Result = respuestaGuardado.Result.Content.ReadAsStringAsync();
+							var Result = respuestaGuardado.Result.EnsureSuccessStatusCode().Content.ReadAsStringAsync();
 							if (Result.Status == TaskStatus.Faulted)
 								throw new Exception(Result.Exception.InnerException?.ToString());
 						}

@@ -19,7 +19,7 @@ namespace Facturas.Controllers
             try
             {
 				//Crear instancias del contexto
-				FacturasContext _Context = new FacturasContext();
+				using FacturasContext _Context = new FacturasContext();
 
                 if(Body.Status == 0)
 				{

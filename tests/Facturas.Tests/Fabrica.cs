@@ -10,8 +10,10 @@ namespace Facturas.Tests;
 /// </summary>
 public class Fabrica : WebApplicationFactory<Program>
 {
-    public HttpClient Cliente => cliente ??= CreateClient();
-    private HttpClient cliente;
+    public HttpClient Cliente { get; }
+
+    /// <summary>Arranca el servicio antes de cualquier prueba: Db() usa la cadena de conexion que deja Program.</summary>
+    public Fabrica() => Cliente = CreateClient();
 
     /// <summary>Publica el cuerpo en el endpoint y regresa la respuesta como JSON.</summary>
     public async Task<JsonElement> Post(string Url, object Cuerpo)

@@ -23,7 +23,7 @@ public class FacturasTests(Fabrica Servicio)
         return Convert.ToBase64String(Aes_.EncryptCbc(JsonSerializer.SerializeToUtf8Bytes(Datos), Encoding.UTF8.GetBytes(Security.Encrypt.Vector)));
     }
 
-    /// <summary>Cliente con una factura previa, dos correos y uso de CFDI; dos productos del catalogo.</summary>
+    /// <summary>Cliente sin facturas previas, con dos correos y uso de CFDI; dos productos del catalogo.</summary>
     private async Task<T_Clientes> Datos(string Rfc)
     {
         using var db = Fabrica.Db();
@@ -34,7 +34,6 @@ public class FacturasTests(Fabrica Servicio)
             new T_Productos { Nombre = $"Martillo {Marca}", Precio = 232, Impuesto = 16, Retenido = 10, Unidad = 1, Categoria_Id = 1 });
         await db.SaveChangesAsync();
         db.T_Clientes_Correos.AddRange(new T_Clientes_Correos { Cliente_Id = Cliente.Id, Correo = $"a{Marca}@cliente.example" }, new T_Clientes_Correos { Cliente_Id = Cliente.Id, Correo = $"b{Marca}@cliente.example" });
-        db.T_Facturas.Add(new T_Facturas { IdCliente = Cliente.Id });
         await db.SaveChangesAsync();
         return Cliente;
     }
@@ -59,7 +58,7 @@ public class FacturasTests(Fabrica Servicio)
         var (Codigo, Respuesta) = await Facturar(Cliente.Rfc, new { IdSesion = (string)null });
 
         Assert.Equal(HttpStatusCode.OK, Codigo);
-        Assert.Equal(17400, Respuesta.GetProperty("subtotal").GetProperty("value").GetInt32());
+        Assert.Equal(40000, Respuesta.GetProperty("subtotal").GetProperty("value").GetInt32());
         Assert.Equal([6400, 320], Respuesta.GetProperty("taxes").EnumerateArray().Select(u => u.GetProperty("value").GetInt32()));
         Assert.Equal(46400, Respuesta.GetProperty("total").GetProperty("value").GetInt32());
         var Claves = Respuesta.GetProperty("invoice")[0].GetProperty("Keys");
@@ -110,12 +109,16 @@ public class FacturasTests(Fabrica Servicio)
     public async Task ProductoFueraDelCatalogoRegresaLosConceptosFaltantes()
     {
         var Cliente = await Datos($"PRO{Marca}AB1");
+        using var db = Fabrica.Db();
+        var Facturas = await db.T_Facturas.CountAsync();
 
         var (Codigo, Respuesta) = await Facturar(Cliente.Rfc, new { IdSesion = (string)null }, "Serrucho");
 
         Assert.Equal(HttpStatusCode.InternalServerError, Codigo);
         Assert.Contains($"No se encontró el producto: Serrucho {Marca}", Respuesta.GetProperty("Answers")[0].GetProperty("Text").GetProperty("Text").GetString());
         Assert.Equal(["Producto"], Respuesta.GetProperty("Question").GetProperty("List").GetProperty("Options").EnumerateArray().Select(u => u.GetProperty("Payload").GetString()));
+        Assert.Equal(Facturas, await db.T_Facturas.CountAsync());
+        Assert.False(De(await Fabrica.Registro(), "customers", u => u.GetProperty("tax_id").GetString() == Cliente.Rfc).Any());
     }
 
     [Fact]

@@ -67,10 +67,27 @@ public class MensajesTests(Fabrica Servicio)
         Assert.Contains("Añadir Producto", Agregado[2].GetProperty("Botones").EnumerateArray().Select(u => u.GetString()));
         Assert.Equal((100m, 16d, 116m), (Cotizacion().SubtotalAntesDescuento, Cotizacion().Impuestos, Cotizacion().IvaTotal));
 
-        await Mensaje(Producto_.Id.ToString());
         using var db2 = Fabrica.Db();
-        var Articulo = await db2.T_Cotizaciones_Articulos.SingleAsync(u => u.Cotizacion_Id == Cotizacion().Id);
-        Assert.Equal((2, 100m, 200m), (Articulo.Cantidad, Articulo.PrecioUnitario, Articulo.Subtotal));
+        db2.T_Cotizaciones_Articulos.Add(new T_Cotizaciones_Articulos { Cotizacion_Id = Cotizacion().Id, Producto_Id = (await Producto()).Id, Cantidad = 5, Subtotal = 500, Total = 580, Eliminado = true });
+        await db2.SaveChangesAsync();
+        await Mensaje(Producto_.Id.ToString());
+        var Articulo = await db2.T_Cotizaciones_Articulos.SingleAsync(u => u.Cotizacion_Id == Cotizacion().Id && u.Eliminado == false);
+        Assert.Equal((2, 100m, 200m, 232m), (Articulo.Cantidad, Articulo.PrecioUnitario, Articulo.Subtotal, Articulo.Total));
+        Assert.Equal((200m, 32d, 232m), (Cotizacion().SubtotalAntesDescuento, Cotizacion().Impuestos, Cotizacion().IvaTotal));
+    }
+
+    [Fact]
+    public async Task MensajeQueNoEsProductoNoFalla()
+    {
+        await Mensaje("Producto");
+        Assert.Empty(await Enviados());
+
+        await Mensaje("Cotización");
+        await Mensaje("hola");
+
+        Assert.Equal(2, (await Enviados()).Count);
+        using var db = Fabrica.Db();
+        Assert.False(await db.T_Cotizaciones_Articulos.AnyAsync(u => u.Cotizacion_Id == Cotizacion().Id));
     }
 
     [Fact]
