@@ -64,7 +64,7 @@ namespace Facturas.Controllers
                 else if (Body.Status == 1)
                 {
                     //Se consulta la variable para saber que cliente selecciono
-                    var VariableClilente = await db.T_Variables.Where(u =>
+                    var VariableCliente = await db.T_Variables.Where(u =>
                         u.Nombre == "Cliente" &&
                         u.Chat == Body.Body.Chatusername &&
                         u.Flow == "Cotizaciones_Crear" &&
@@ -72,9 +72,9 @@ namespace Facturas.Controllers
                     ).FirstOrDefaultAsync();
 
                     //Se guarda los datos sobre a que cliente se le hara la cotizacion
-                    if (VariableClilente == null)
+                    if (VariableCliente == null)
                     {
-                        VariableClilente = new Models.T_Variables
+                        VariableCliente = new Models.T_Variables
                         {
                             Chat = Body.Body.Chatusername,
                             Nombre = "Cliente",
@@ -83,10 +83,10 @@ namespace Facturas.Controllers
 
                             Numero = Convert.ToInt32(Body.Body.Value),
                         };
-                        db.T_Variables.Add(VariableClilente);
+                        db.T_Variables.Add(VariableCliente);
                     }
                     else
-                        VariableClilente.Numero = Convert.ToInt32(Body.Body.Value);
+                        VariableCliente.Numero = Convert.ToInt32(Body.Body.Value);
 
                     //Se guardan los cambios
                     await db.SaveChangesAsync();
@@ -121,7 +121,7 @@ namespace Facturas.Controllers
 
                     //Se consulta si el cliente seleccionado ya tiene alguna cotizacion existente
                     var Consulta = await db.T_Cotizaciones.Where(u =>
-                        u.Cliente_Id == Convert.ToInt32(VariableClilente.Numero) &&
+                        u.Cliente_Id == Convert.ToInt32(VariableCliente.Numero) &&
                         u.Estatus == 0
                     ).FirstOrDefaultAsync();
 
@@ -132,7 +132,7 @@ namespace Facturas.Controllers
                     {
                         Consulta = new Models.T_Cotizaciones()
                         {
-                            Cliente_Id = Convert.ToInt32(VariableClilente.Numero),
+                            Cliente_Id = Convert.ToInt32(VariableCliente.Numero),
                             Registro = DateTime.Now,
                             Estatus = 0,
                             Iva = 0,
@@ -295,13 +295,13 @@ namespace Facturas.Controllers
                         ).FirstOrDefaultAsync();
 
                         //Se consultan los productos que hay en la cotizacion
-                        var item_ = await db.T_Cotizaciones_Articulos.Where(u =>
+                        var Articulos = await db.T_Cotizaciones_Articulos.Where(u =>
                             u.Cotizacion_Id == VariableCotizacion.Numero
                         ).ToListAsync();
 
                         //Se regresan los productos de la cotizacion a elegir
                         List<Classes.Booti.ChatReturn.Entry._List._Options> Opciones = [];
-                        foreach (var item in item_)
+                        foreach (var item in Articulos)
                         {
                             //Se obtiene la informacion del producto
                             var Producto = await db.T_Productos.Where(u =>
@@ -844,7 +844,7 @@ namespace Facturas.Controllers
                     ).FirstOrDefaultAsync();
 
                     //Se consulta la variable que almacena el codigo del producto
-                    var Variable_ = await db.T_Variables.Where(u =>
+                    var Variable = await db.T_Variables.Where(u =>
                         u.Nombre == "Producto" &&
                         u.Chat == Body.Body.Chatusername &&
                         u.Flow == "Cotizaciones_Crear" &&
@@ -852,9 +852,9 @@ namespace Facturas.Controllers
                     ).FirstOrDefaultAsync();
 
                     //Se guarda el producto seleccionado
-                    if (Variable_ == null)
+                    if (Variable == null)
                     {
-                        Variable_ = new Models.T_Variables
+                        Variable = new Models.T_Variables
                         {
                             Chat = Body.Body.Chatusername,
                             Nombre = "Producto",
@@ -863,10 +863,10 @@ namespace Facturas.Controllers
 
                             Numero = Convert.ToInt32(Consulta.Id)
                         };
-                        db.T_Variables.Add(Variable_);
+                        db.T_Variables.Add(Variable);
                     }
                     else
-                        Variable_.Numero = Convert.ToInt32(Consulta.Id);
+                        Variable.Numero = Convert.ToInt32(Consulta.Id);
 
                     //Se guardan los cambios
                     await db.SaveChangesAsync();
@@ -976,7 +976,7 @@ namespace Facturas.Controllers
                         ).FirstOrDefaultAsync();
 
                         //Se consultan los productos que hay en la cotizacion
-                        var Productos_ = await db.T_Cotizaciones_Articulos.Where(u =>
+                        var Productos = await db.T_Cotizaciones_Articulos.Where(u =>
                             u.Cotizacion_Id == VariableCotizacion.Numero
                         ).AnyAsync();
 
@@ -988,7 +988,7 @@ namespace Facturas.Controllers
                         Value = "Agregar producto"
                     }
                     ];
-                        if (Productos_)
+                        if (Productos)
                         {
                             Opciones.Add(new Classes.Booti.ChatReturn.Entry._List._Options
                             {
@@ -1138,11 +1138,11 @@ namespace Facturas.Controllers
                         var Productos = await db.T_Cotizaciones_Articulos.Where(u =>
                             u.Cotizacion_Id == Cotizacion.Id
                         ).ToListAsync();
-                        var Subtoal = Productos.Select(u => u.Subtotal).Sum();
+                        var Subtotal = Productos.Select(u => u.Subtotal).Sum();
                         var Total = Productos.Select(u => u.Total).Sum();
-                        Cotizacion.Subtotal = Subtoal;
+                        Cotizacion.Subtotal = Subtotal;
                         Cotizacion.Total = Total;
-                        Cotizacion.Iva = Total - Subtoal;
+                        Cotizacion.Iva = Total - Subtotal;
                         await db.SaveChangesAsync();
 
                         //Se regresan las opciones de que se quiere realizar en la cotizacion

@@ -14,6 +14,8 @@ using System.Transactions;
 
 namespace Facturas.Controllers
 {
+    [Route("api/[controller]")]
+    [ApiController]
     public partial class CotizacionesController : ControllerBase
     {
         [HttpPost("[action]")]
@@ -21,8 +23,8 @@ namespace Facturas.Controllers
         {
             using (var db = new FacturasContext())
             {
-                var VariableClilente = await db.T_Variables.Where(u => u.Variable.Contains("Clientes")).FirstOrDefaultAsync();
-                if (Body.entry[0].Message == VariableClilente?.Valor)
+                var VariableCliente = await db.T_Variables.Where(u => u.Variable.Contains("Clientes")).FirstOrDefaultAsync();
+                if (Body.entry[0].Message == VariableCliente?.Valor)
                 {
                     var Consulta = await db.T_Cotizaciones.Where(u => u.RemitenteChatbot == Body.entry[0].From)
                         .Include(u => u.T_Clientes)
@@ -54,8 +56,8 @@ namespace Facturas.Controllers
                     {
                         if (Cotizacion?.FechaCotizacion <= DateTime.Now.AddMinutes(-30))
                         {
-                            var List = await db.T_Cotizaciones_Articulos.Where(u => u.Cotizacion_Id == Cotizacion.Id).ToListAsync();
-                            db.T_Cotizaciones_Articulos.RemoveRange(List);
+                            var Articulos = await db.T_Cotizaciones_Articulos.Where(u => u.Cotizacion_Id == Cotizacion.Id).ToListAsync();
+                            db.T_Cotizaciones_Articulos.RemoveRange(Articulos);
                             await db.SaveChangesAsync();
 
                             await Functions.EliminarCotizacion(db);
@@ -207,32 +209,32 @@ namespace Facturas.Controllers
                         var Token = await db.T_Parametros.Where(u => u.Variable == "FACTURAPI_KEY_SECRET").FirstOrDefaultAsync();
                         var FacturaApi = new Facturapi.Net.Facturapi(Token.Valor);
 
-                        var daimg = "";
+                        var imagen = "";
                         var ruta = "";
                         if (Producto!.RutaImagen!.StartsWith("http") || Producto.RutaImagen!.StartsWith("www"))
-                            daimg = Producto.RutaImagen;
+                            imagen = Producto.RutaImagen;
                         else if (Producto.UsarQR == true)
-                            daimg = Functions.GenerarQR(Producto.RutaImagen);
+                            imagen = Functions.GenerarQR(Producto.RutaImagen);
                         else
                         {
                             ruta = Producto.RutaImagen;
                             if (ruta.Contains("."))
                                 ruta = ruta.Substring(0, ruta.IndexOf(".")) + ".png";
                             ruta = ruta.Substring(ruta.IndexOf("\\"));
-                            daimg = @"C:\inetpub\wwwroot\Obvovio-Facturacion" + ruta;
+                            imagen = @"C:\inetpub\wwwroot\Obvovio-Facturacion" + ruta;
                         }
-                        var bytes = await FacturaApi.DownloadFile("product", daimg);
+                        var bytes = await FacturaApi.DownloadFile("product", imagen);
                         var base64 = Convert.ToBase64String(bytes);
 
 
                         using (var db2 = new FacturasContext())
                         {
                             using var transaction = await db.Database.BeginTransactionAsync();
-                            var List = await db.T_Cotizaciones_Articulos.Where(u => u.Cotizacion_Id == cotizacion!.Id && u.Eliminado == false).ToListAsync();
-                            var suma = Math.Round(List.Sum(u => u.Subtotal)!.Value, 2);
+                            var Articulos = await db.T_Cotizaciones_Articulos.Where(u => u.Cotizacion_Id == cotizacion!.Id && u.Eliminado == false).ToListAsync();
+                            var suma = Math.Round(Articulos.Sum(u => u.Subtotal)!.Value, 2);
                             cotizacion!.SubtotalAntesDescuento = (decimal?)Math.Round(suma, 2);
-                            cotizacion!.Impuestos = Math.Round((double)((decimal?)Math.Round(List.Sum(u => u.Total)!.Value, 2) - (decimal?)suma)!, 2);
-                            cotizacion!.IvaTotal = (decimal?)Math.Round(List.Sum(u => u.Total)!.Value, 2);
+                            cotizacion!.Impuestos = Math.Round((double)((decimal?)Math.Round(Articulos.Sum(u => u.Total)!.Value, 2) - (decimal?)suma)!, 2);
+                            cotizacion!.IvaTotal = (decimal?)Math.Round(Articulos.Sum(u => u.Total)!.Value, 2);
 
                             await db.SaveChangesAsync();
                             await transaction.CommitAsync();

@@ -27,8 +27,8 @@ namespace Facturas.Controllers
 			try
 			{
 				#region Datos de la sesión
-				var dataEncript = Security.Encrypt.Decryption(Body.Encrypt);
-				var identitySe = JsonConvert.DeserializeAnonymousType(dataEncript, new
+				var datosSesion = Security.Encrypt.Decryption(Body.Encrypt);
+				var sesion = JsonConvert.DeserializeAnonymousType(datosSesion, new
 				{
 					IdSesion = "",
 					TeamId = 0,
@@ -47,13 +47,13 @@ namespace Facturas.Controllers
 					TipoTrabajo = 0
 				});
 
-				string? clave = identitySe?.IdSesion;
+				string? clave = sesion?.IdSesion;
 				#endregion
 
 				#region Buscador de los productos
-				var parametros = await Functions.ApiExterna.Post<Classes.Facturas.Request.Articulos, List<Classes.Facturas.Response.Articulos>>($"{Classes.Api.Link}/Producto/Lista", new Classes.Facturas.Request.Articulos(), clave);
+				var catalogo = await Functions.ApiExterna.Post<Classes.Facturas.Request.Articulos, List<Classes.Facturas.Response.Articulos>>($"{Classes.Api.Link}/Producto/Lista", new Classes.Facturas.Request.Articulos(), clave);
 
-				foreach (var producto in parametros)
+				foreach (var producto in catalogo)
 				{
 					if (producto.Unidad.Nombre?.ToUpper() == "COSTAL")
 						producto.PrecioCosto = producto.PrecioCosto / 50;
@@ -79,7 +79,7 @@ namespace Facturas.Controllers
 				(u.Email.Contains(Body.Data.Cliente.RFC ?? ""))
 				).ToListAsync();
 
-				var VariableClilente = await _context.T_Variables.FirstOrDefaultAsync(u => u.Descripcion == "Cliente") ?? throw new Exception("No existe el concepto: Cliente");
+				var VariableCliente = await _context.T_Variables.FirstOrDefaultAsync(u => u.Descripcion == "Cliente") ?? throw new Exception("No existe el concepto: Cliente");
 
 				var Cliente = clientes.Count <= 1
 					? clientes.FirstOrDefault()
@@ -93,9 +93,9 @@ namespace Facturas.Controllers
 					Options.Add(new Classes.Booti.ChatReturn.Entry._List._Options()
 					{
 						Content = $"No se encontró el cliente: {Body.Data.Cliente.RFC}",
-						Title = VariableClilente.Descripcion,
+						Title = VariableCliente.Descripcion,
 						Description = "Crear el cliente",
-						Payload = VariableClilente.Descripcion
+						Payload = VariableCliente.Descripcion
 					});
 				}
 
@@ -135,7 +135,7 @@ namespace Facturas.Controllers
 				#region Motor de busqueda de productos
 				foreach (var item in Body.Data.Articulos)
 				{
-					var Producto = parametros.FirstOrDefault(u => u.Nombre == item.Nombre);
+					var Producto = catalogo.FirstOrDefault(u => u.Nombre == item.Nombre);
 					if (Producto == null)
 					{
 						var VariableProducto = await _context.T_Variables.FirstOrDefaultAsync(u => u.Descripcion == "Producto") ?? throw new Exception("No existe el concepto: Producto");
@@ -166,7 +166,7 @@ namespace Facturas.Controllers
 				#endregion
 
 				#region Folio de la factura
-				var Factura = await _context.T_Variables.FirstOrDefaultAsync(u => u.Descripcion == "Folio" && u.Entidad == VariableFactura.Id) ?? throw new Exception("No existe el concepto: Folio de la factura");
+				var VariableFolio = await _context.T_Variables.FirstOrDefaultAsync(u => u.Descripcion == "Folio" && u.Entidad == VariableFactura.Id) ?? throw new Exception("No existe el concepto: Folio de la factura");
 				#endregion
 
 				#region Administración
@@ -235,8 +235,8 @@ namespace Facturas.Controllers
 				}
 				else
 				{
-					var Usuario = identitySe.IdUsuario == 0 ? 1012 : await _context.T_Usuarios_Sesiones.Where(u =>
-					u.IdSesion == identitySe.IdSesion
+					var Usuario = sesion.IdUsuario == 0 ? 1012 : await _context.T_Usuarios_Sesiones.Where(u =>
+					u.IdSesion == sesion.IdSesion
 					&&
 					u.Estatus != 99
 					).Select(u => u.IdUsuario).SingleOrDefaultAsync();
@@ -255,16 +255,16 @@ namespace Facturas.Controllers
 					factura = new Models.T_Facturas()
 					{
 						IdCliente = Cliente.Id,
-						IdCajero = identitySe.IdCajero == 0 ? Cajero : identitySe.IdCajero,
+						IdCajero = sesion.IdCajero == 0 ? Cajero : sesion.IdCajero,
 						IdUsuario = Usuario,
-						IdSucursal = identitySe.IdSucursal == 0 ? Sucursal : identitySe.IdSucursal,
+						IdSucursal = sesion.IdSucursal == 0 ? Sucursal : sesion.IdSucursal,
 						Subtotal = (decimal)Subtotal,
 						Total = (decimal)Total,
 						Pago = tipos.FirstOrDefault(u => u.Nombre == "PUE").Id,
 						Forma_Pago = tipos.FirstOrDefault(u => u.Nombre == "99").Id,
 						Uso = usos.FirstOrDefault(u => u.Nombre == Cliente.UsoCfdi).Id,
 						IdSucursalConvenio = parametro.SucursalConvenio,
-						CreatedUser = identitySe.IdUsuario == 0 ? 1012 : identitySe.IdUsuario,
+						CreatedUser = sesion.IdUsuario == 0 ? 1012 : sesion.IdUsuario,
 						FechaCreacion = DateTime.Now,
 						Facturas_Articulos = productos.Select(u => new T_Facturas_Articulos
 						{
@@ -274,7 +274,7 @@ namespace Facturas.Controllers
 							Total = (decimal)(u.Producto.Precio * (decimal)u.Cantidad * (1 + ((decimal)(u.Producto.Impuesto ?? 0) / 100))),
 							Observaciones = u.Observaciones,
 							IdProducto = u.Producto.Id,
-							CreatedUser = identitySe.IdUsuario == 0 ? 1012 : identitySe.IdUsuario,
+							CreatedUser = sesion.IdUsuario == 0 ? 1012 : sesion.IdUsuario,
 							FechaCreacion = DateTime.Now
 						}).ToList()
 					};
@@ -357,7 +357,7 @@ namespace Facturas.Controllers
 						Keys = new()
 						{
 							{ "Id", factura.Id },
-							{ "Folio", Factura.Valor },
+							{ "Folio", VariableFolio.Valor },
 							{ "SubtotaPesos", factura.Subtotal ?? 0 },
 							{ "Total", factura.Total ?? 0 },
 							{ "Metodo de pago", tipos.FirstOrDefault(u => u.Id == factura.Pago).Nombre ?? "" },
@@ -375,7 +375,7 @@ namespace Facturas.Controllers
 					UsCfdiUse = Cliente.UsoCfdi,
 					PaymentForm = "99",
 					PaymentMethod = "PUE",
-					ExternalId = $"FAC{Factura.Valor}"
+					ExternalId = $"FAC{VariableFolio.Valor}"
 				};
 
 				invoice = await FacturapiClient.CreateInvoiceAsync(invoice);

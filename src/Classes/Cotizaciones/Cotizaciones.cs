@@ -52,7 +52,7 @@ public class Cotizaciones
 
             // This one empty paragraph is added several times as a blank-line spacer between
             // sections.
-            Paragraph cliente_saltoDeLinea = new Paragraph(new Text("\n"));
+            Paragraph saltoDeLinea = new Paragraph(new Text("\n"));
 
             Paragraph Negocio_Nombre = new Paragraph(string.Format("{0}", "Organizacion.NOMBRE"))
                 .SetTextAlignment(TextAlignment.CENTER)
@@ -93,7 +93,7 @@ public class Cotizaciones
             infoNegocio4.SetMarginBottom(1);
             document.Add(infoNegocio4);
 
-            document.Add(cliente_saltoDeLinea);
+            document.Add(saltoDeLinea);
 
             Paragraph infoCliente = new Paragraph("CLIENTE")
                 .SetFontSize(10).SetBold();
@@ -115,7 +115,7 @@ public class Cotizaciones
             infoCliente3.SetMarginBottom(1);
             document.Add(infoCliente3);
 
-            document.Add(cliente_saltoDeLinea);
+            document.Add(saltoDeLinea);
 
             // Crear la tabla de productos
             var productosTabla = new Table(6);
@@ -227,7 +227,7 @@ public class Cotizaciones
             }
 
             document.Add(productosTabla);
-            document.Add(cliente_saltoDeLinea);
+            document.Add(saltoDeLinea);
 
             // Two columns make a label and value pair per row: Subtotal, IVA, TOTAL.
             Table ResumenTabla = new Table(2, false);

@@ -35,10 +35,6 @@ namespace Facturas.Classes.Cotizaciones
             // price-before-tax column for every item.
             var Iva = await db.T_Parametros.Where(u => u.Nombre == "Iva").FirstOrDefaultAsync();
 
-            // precentaje turns the Iva parameter from a percentage into a fraction.
-            // costoDeUnidades adds the 1 that makes the divisor 1 + rate.
-            decimal precentaje = 100, costoDeUnidades = 1;
-
             PdfDocument pdf = null;
 
             // Crear un nuevo documento PDF
@@ -60,7 +56,7 @@ namespace Facturas.Classes.Cotizaciones
                         document.Add(titulo);
 
                         // This single paragraph is added several times as vertical spacing.
-                        Paragraph param = new Paragraph(new Text("\n"));
+                        Paragraph saltoDeLinea = new Paragraph(new Text("\n"));
 
                         Paragraph nombre = new Paragraph("Organizacion.NOMBRE")
                            .SetTextAlignment(TextAlignment.CENTER)
@@ -80,10 +76,10 @@ namespace Facturas.Classes.Cotizaciones
                         LineSeparator ls2 = new LineSeparator(new SolidLine());
                         document.Add(ls2);
 
-                        Paragraph nombree = new Paragraph("Organizacion.NOMBRE_LEGAL")
+                        Paragraph nombreLegal = new Paragraph("Organizacion.NOMBRE_LEGAL")
                             .SetFontSize(7)
                             .SetMarginBottom(1);
-                        document.Add(nombree);
+                        document.Add(nombreLegal);
 
                         Paragraph calle = new Paragraph("CALLE: Organizacion.CALLE")
                             .SetFontSize(7)
@@ -100,7 +96,7 @@ namespace Facturas.Classes.Cotizaciones
                             .SetMarginBottom(1);
                         document.Add(rfc);
 
-                        document.Add(param);
+                        document.Add(saltoDeLinea);
 
                         Paragraph cliente = new Paragraph("CLIENTE")
                             .SetFontSize(10)
@@ -126,7 +122,7 @@ namespace Facturas.Classes.Cotizaciones
                             .SetMarginBottom(1);
                         document.Add(clientedomicilio);
 
-                        document.Add(param);
+                        document.Add(saltoDeLinea);
                         //Tabla
                         Table table = new Table(6);
                         // Width is in PDF points.
@@ -147,22 +143,21 @@ namespace Facturas.Classes.Cotizaciones
                             // because Unidad_Sat and Nombre are read directly.
                             var Producto  = db.T_Productos.Where(u => u.Id ==Articulo.Producto_Id).FirstOrDefault();
 
-                            decimal? ii = Articulo.Precio;
                             // Recovers the price before tax from the stored tax-included price:
                             // Precio / (Iva / 100 + 1). With Iva 16 and Precio 116 this gives 116
                             // / 1.16 = 100. Iva.Numero is read as a percentage, so 16 means 16 %,
                             // not 0.16.
-                            ii = ii / ((Iva.Numero / precentaje) + costoDeUnidades);
+                            decimal? precioSinIva = Articulo.Precio / ((Iva.Numero / 100) + 1);
 
                             // Only this column is rounded, to 2 decimals through double.
                             // Math.Round defaults to round-half-to-even, so 10.125 becomes 10.12.
                             // The other money columns print the stored values as they are.
-                            double cantidadrounded = Math.Round(Convert.ToDouble(ii), 2);
+                            double precioSinIvaRedondeado = Math.Round(Convert.ToDouble(precioSinIva), 2);
 
                             table.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph( Articulo.Cantidad+"")).SetFontSize(8).SetTextAlignment(TextAlignment.RIGHT));
                             table.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph( Producto.Unidad_Sat)).SetFontSize(8).SetTextAlignment(TextAlignment.LEFT));
                             table.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph( Producto.Nombre)).SetFontSize(8).SetTextAlignment(TextAlignment.LEFT)); ;
-                            table.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph(cantidadrounded + "")).SetFontSize(8).SetTextAlignment(TextAlignment.RIGHT)); ;
+                            table.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph(precioSinIvaRedondeado + "")).SetFontSize(8).SetTextAlignment(TextAlignment.RIGHT)); ;
                             // Precio is the tax-included unit price. The P. S/Iva column above is
                             // derived from it.
                             table.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph( Articulo.Precio + "")).SetFontSize(8).SetTextAlignment(TextAlignment.RIGHT)); ;
@@ -173,7 +168,7 @@ namespace Facturas.Classes.Cotizaciones
 
                         document.Add(table);
 
-                        document.Add(param);
+                        document.Add(saltoDeLinea);
 
                         // The totals print the stored Subtotal, Iva and Total of the quotation,
                         // not sums of the item rows, so they match the table only if the stored
