@@ -186,7 +186,7 @@ namespace Facturas.Controllers
 					if (producto != null)
 					{
 						Subtotal += item.Cantidad * (double)producto.Precio;
-						Total += item.Cantidad * (double)producto.Precio * (double)(1 + ((decimal)(producto.Impuesto ?? 0) / 100));
+						Total += item.Cantidad * (double)producto.Precio * (double)(1 + (producto.Impuesto ?? 0) / 100);
 					}
 				}
 				#endregion
@@ -222,7 +222,7 @@ namespace Facturas.Controllers
 							Cantidad = (decimal)u.Cantidad,
 							Precio = u.Producto.Precio,
 							Subtotal = u.Producto.Precio * (decimal)u.Cantidad,
-							Total = u.Producto.Precio * (decimal)u.Cantidad * (decimal)(1 + (u.Producto.Impuesto ?? 0) / 100),
+							Total = u.Producto.Precio * (decimal)u.Cantidad * (1 + (u.Producto.Impuesto ?? 0) / 100),
 							Observaciones = u.Observaciones,
 							IdProducto = u.Producto.Id,
 							CreatedUser = 1012,
@@ -271,7 +271,7 @@ namespace Facturas.Controllers
 							Cantidad = (decimal)u.Cantidad,
 							Precio = u.Producto.Precio,
 							Subtotal = (decimal)(u.Producto.Precio * (decimal)u.Cantidad),
-							Total = (decimal)(u.Producto.Precio * (decimal)u.Cantidad * (1 + ((decimal)(u.Producto.Impuesto ?? 0) / 100))),
+							Total = (decimal)(u.Producto.Precio * (decimal)u.Cantidad * (1 + (u.Producto.Impuesto ?? 0) / 100)),
 							Observaciones = u.Observaciones,
 							IdProducto = u.Producto.Id,
 							CreatedUser = sesion.IdUsuario == 0 ? 1012 : sesion.IdUsuario,
@@ -329,14 +329,14 @@ namespace Facturas.Controllers
 						ProductKey = categorias.FirstOrDefault(u => u.Id == producto.Categoria_Id).Clave,
 						Description = producto.Nombre.Trim(),
 						UnitKey = unidadProducto,
-						Price = (decimal)(item.Producto.Precio),
-						Quantity = item.Cantidad == null ? 0 : (decimal)item.Cantidad
+						Price = (decimal)item.Producto.Precio,
+						Quantity = (decimal)item.Cantidad
 					};
 
 					if (producto.Impuesto == 10)
-						productoSat.Taxes = [new Models.Facturas.Tax() { Rate = (decimal)0.16, Inclusive = true, Type = "IVA", Factor = "Tasa" }, new Models.Facturas.Tax() { Factor = "Cuota", Rate = 8, Type = "IEPS" }];
+						productoSat.Taxes = [new Models.Facturas.Tax() { Rate = 0.16m, Inclusive = true, Type = "IVA", Factor = "Tasa" }, new Models.Facturas.Tax() { Factor = "Cuota", Rate = 8, Type = "IEPS" }];
 					else
-						productoSat.Taxes = [new Models.Facturas.Tax() { Rate = (decimal)0.16, Inclusive = true, Type = "IVA", Factor = "Tasa" }];
+						productoSat.Taxes = [new Models.Facturas.Tax() { Rate = 0.16m, Inclusive = true, Type = "IVA", Factor = "Tasa" }];
 
 					Datos.Add(productoSat);
 
@@ -345,7 +345,7 @@ namespace Facturas.Controllers
 					if (Cliente.RegimenFiscal != 1 && Cliente.RegimenFiscal != 3 && Cliente.RegimenFiscal != 4 && Cliente.RegimenFiscal != 5 && Cliente.RegimenFiscal != 6 && Cliente.RegimenFiscal != 7 && Cliente.RegimenFiscal != 9 && Cliente.RegimenFiscal != 10 && Cliente.RegimenFiscal != 11 && Cliente.RegimenFiscal != 13 && Cliente.RegimenFiscal != 22 && Cliente.RegimenFiscal != 26 && Cliente.RegimenFiscal != 30)
 						isr = (decimal)((double)productoSat.Price * (double)productoSat.Quantity / 1.16 * 0.0125);
 
-					subtotal += ((productoSat.Price * productoSat.Quantity) - isr) / (decimal)1.16;
+					subtotal += ((productoSat.Price * productoSat.Quantity) - isr) / 1.16m;
 					total += (productoSat.Price * productoSat.Quantity) - isr;
 				}
 
@@ -483,7 +483,7 @@ namespace Facturas.Controllers
 					foreach (var item in invoice.Items)
 					{
 						var impuesto = impuestos.Where(u => u.Id == int.Parse(item.Sku)).Select(u => new { u.Retenido, u.Impuesto }).FirstOrDefault();
-						retenidos += ((decimal)impuesto.Retenido / 100) * (decimal)(item.Price - (item.Price / (decimal)(1 + ((double)impuesto.Impuesto / 100)))) * (decimal)item.Quantity;
+						retenidos += ((decimal)impuesto.Retenido / 100) * (item.Price - (item.Price / (decimal)(1 + ((double)impuesto.Impuesto / 100)))) * item.Quantity;
 						traslados += (decimal)((item.Price * (impuesto.Impuesto / 100) / (1 + (impuesto.Impuesto / 100))) * item.Quantity);
 					}
 
