@@ -26,9 +26,6 @@ namespace Facturas.Controllers
                 var VariableCliente = await db.T_Variables.Where(u => u.Variable.Contains("Clientes")).FirstOrDefaultAsync();
                 if (Body.entry[0].Message == VariableCliente?.Valor)
                 {
-                    var Consulta = await db.T_Cotizaciones.Where(u => u.RemitenteChatbot == Body.entry[0].From)
-                        .Include(u => u.T_Clientes)
-                        .FirstOrDefaultAsync();
                     var Clientes = await db.T_Clientes.Where(u => u.Eliminado == false).ToListAsync();
                     List<ChatReturn.Entry._List._Options> options = new();
                     foreach (var item in Clientes)
@@ -69,7 +66,7 @@ namespace Facturas.Controllers
                             var items = await db.T_Cotizaciones_Articulos.Include(u => u.T_Productos).Where(u => u.Cotizacion_Id == Cotizacion!.Id && u.Eliminado == false).ToListAsync();
                             string Img = Functions.Impresion.ImpresionCotizacion(Cotizacion!, items);
 
-                            var respImg = await Chatbot.SendImg(Cotizacion!.RemitenteChatbot!, "", "2", Img);
+                            await Chatbot.SendImg(Cotizacion!.RemitenteChatbot!, "", "2", Img);
 
                             var resp1 = await Chatbot.Send3Buttons(Cotizacion!.RemitenteChatbot!, VariableProducto?.Valor, "Cotizacion, inicializada", "", "Elige una categoria:", VariableCotizacion?.Valor, "Siguiente producto", VariableCotizacion?.Valor);
                             if (resp1 == 200) return Ok();
@@ -88,7 +85,7 @@ namespace Facturas.Controllers
 
                             string Img = Functions.Impresion.ImpresionCotizacion(cotizacion, null);
 
-                            var respImg = await Chatbot.SendImg(Body.entry[0].From!, "", "2", Img);
+                            await Chatbot.SendImg(Body.entry[0].From!, "", "2", Img);
 
                             var resp1 = await Chatbot.Send3Buttons(Body.entry[0].From, VariableProducto?.Valor, "Cotizacion, inicializada", "", "Elige una categoria:", VariableCotizacion?.Valor, "Siguiente producto", VariableCotizacion?.Valor);
                             if (resp1 == 200) return Ok();
@@ -223,18 +220,16 @@ namespace Facturas.Controllers
                             ruta = ruta.Substring(ruta.IndexOf("\\"));
                             imagen = @"C:\inetpub\wwwroot\Obvovio-Facturacion" + ruta;
                         }
-                        var bytes = await FacturaApi.DownloadFile("product", imagen);
-                        var base64 = Convert.ToBase64String(bytes);
+                        await FacturaApi.DownloadFile("product", imagen);
 
 
-                        using (var db2 = new FacturasContext())
+                        using (var transaction = await db.Database.BeginTransactionAsync())
                         {
-                            using var transaction = await db.Database.BeginTransactionAsync();
                             var Articulos = await db.T_Cotizaciones_Articulos.Where(u => u.Cotizacion_Id == cotizacion!.Id && u.Eliminado == false).ToListAsync();
                             var suma = Math.Round(Articulos.Sum(u => u.Subtotal)!.Value, 2);
-                            cotizacion!.SubtotalAntesDescuento = (decimal?)Math.Round(suma, 2);
-                            cotizacion!.Impuestos = Math.Round((double)((decimal?)Math.Round(Articulos.Sum(u => u.Total)!.Value, 2) - (decimal?)suma)!, 2);
-                            cotizacion!.IvaTotal = (decimal?)Math.Round(Articulos.Sum(u => u.Total)!.Value, 2);
+                            cotizacion!.SubtotalAntesDescuento = Math.Round(suma, 2);
+                            cotizacion!.Impuestos = Math.Round((double)(Math.Round(Articulos.Sum(u => u.Total)!.Value, 2) - suma), 2);
+                            cotizacion!.IvaTotal = Math.Round(Articulos.Sum(u => u.Total)!.Value, 2);
 
                             await db.SaveChangesAsync();
                             await transaction.CommitAsync();
