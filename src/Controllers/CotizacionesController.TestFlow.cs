@@ -639,12 +639,12 @@ namespace Facturas.Controllers
                             Flow = "Cotizaciones_Crear",
                             User = Body.Body.Username,
 
-                            Numero = Convert.ToInt32(Consulta.Id)
+                            Numero = Consulta.Id
                         };
                         db.T_Variables.Add(Variable);
                     }
                     else
-                        Variable.Numero = Convert.ToInt32(Consulta.Id);
+                        Variable.Numero = Consulta.Id;
 
                     //Se guardan los cambios
                     await db.SaveChangesAsync();
@@ -712,7 +712,6 @@ namespace Facturas.Controllers
                     double Porcentaje = Convert.ToDouble(Configuracion.Numero) / 100;
                     double Total = PrecioPromedio * Cantidad;
                     double Subtotal = Total / (1 + Porcentaje);
-                    double CantidadImpuesto = Subtotal * Porcentaje;
 
                     //Se consulta la cotizacion
                     var Cotizacion = await db.T_Cotizaciones.Where(u =>
@@ -861,12 +860,12 @@ namespace Facturas.Controllers
                             Flow = "Cotizaciones_Crear",
                             User = Body.Body.Username,
 
-                            Numero = Convert.ToInt32(Consulta.Id)
+                            Numero = Consulta.Id
                         };
                         db.T_Variables.Add(Variable);
                     }
                     else
-                        Variable.Numero = Convert.ToInt32(Consulta.Id);
+                        Variable.Numero = Consulta.Id;
 
                     //Se guardan los cambios
                     await db.SaveChangesAsync();
@@ -919,7 +918,7 @@ namespace Facturas.Controllers
                         ).FirstOrDefaultAsync();
 
                         //Se elimnan los productos de la cotizacion
-                        int Eliminar = await db.T_Cotizaciones_Articulos.Where(u =>
+                        await db.T_Cotizaciones_Articulos.Where(u =>
                             u.Cotizacion_Id == Cotizacion.Id
                         ).ExecuteDeleteAsync();
 
