@@ -34,10 +34,9 @@ public class Cotizaciones
         // formula divides it by 100.
         var  parametroIva = await db.T_Parametros.Where(u => u.Nombre == "Iva").FirstOrDefaultAsync();
 
-        PdfDocument pdfDoc = null;
         using var memoryStream = new MemoryStream();
         using var writer = new PdfWriter(memoryStream);
-        using (pdfDoc = new PdfDocument(writer))
+        using (var pdfDoc = new PdfDocument(writer))
         {
             // With this set, closing the PDF document also closes the MemoryStream.
             // MemoryStream.ToArray still returns the buffer after close, so the return after the
@@ -54,7 +53,7 @@ public class Cotizaciones
             // sections.
             Paragraph saltoDeLinea = new Paragraph(new Text("\n"));
 
-            Paragraph Negocio_Nombre = new Paragraph(string.Format("{0}", "Organizacion.NOMBRE"))
+            Paragraph Negocio_Nombre = new Paragraph("Organizacion.NOMBRE")
                 .SetTextAlignment(TextAlignment.CENTER)
                 .SetFontSize(15);
             document.Add(Negocio_Nombre);
@@ -73,12 +72,12 @@ public class Cotizaciones
             lineSeparator = new LineSeparator(new SolidLine());
             document.Add(lineSeparator);
 
-            var textoNegocio = string.Concat("Organizacion.NOMBRE_LEGAL");
+            var textoNegocio = "Organizacion.NOMBRE_LEGAL";
             Paragraph infoNegocio1 = new Paragraph(textoNegocio).SetFontSize(7);
             infoNegocio1.SetMarginBottom(1);
             document.Add(infoNegocio1);
 
-            textoNegocio = String.Concat("CALLE: Organizacion.CALLE");
+            textoNegocio = "CALLE: Organizacion.CALLE";
             Paragraph infoNegocio2 = new Paragraph(textoNegocio).SetFontSize(7);
             infoNegocio2.SetMarginBottom(1);
             document.Add(infoNegocio2);
@@ -88,7 +87,7 @@ public class Cotizaciones
             infoNegocio3.SetMarginBottom(1);
             document.Add(infoNegocio3);
 
-            textoNegocio = String.Concat("RFC: Organizacion.RFC TELEFONO: Organizacion.TELEFONO CORREO: Organizacion.EMAIL_SOPORTE");
+            textoNegocio = "RFC: Organizacion.RFC TELEFONO: Organizacion.TELEFONO CORREO: Organizacion.EMAIL_SOPORTE";
             Paragraph infoNegocio4 = new Paragraph(textoNegocio).SetFontSize(7);
             infoNegocio4.SetMarginBottom(1);
             document.Add(infoNegocio4);
@@ -125,17 +124,16 @@ public class Cotizaciones
             productosTabla.SetHorizontalAlignment(HorizontalAlignment.RIGHT);
 
             // Añadir encabezados de la tabla
-            Cell cell;
             // In each cell chain, the later SetTextAlignment call replaces the earlier one, so
             // only the last alignment takes effect.
-            productosTabla.AddCell(cell = new Cell(1, 1)
+            productosTabla.AddCell(new Cell(1, 1)
                 .SetBackgroundColor(ColorConstants.GRAY)
                 .SetTextAlignment(TextAlignment.CENTER)
                 .Add(new Paragraph("Cantidad"))
                 .SetFontSize(10)
                 .SetTextAlignment(TextAlignment.CENTER));
 
-            productosTabla.AddCell(cell = new Cell(1, 1)
+            productosTabla.AddCell(new Cell(1, 1)
                 .SetBackgroundColor(ColorConstants.GRAY)
                 .SetTextAlignment(TextAlignment.CENTER)
                 .Add(new Paragraph("Unidad"))
@@ -143,28 +141,28 @@ public class Cotizaciones
                 .SetTextAlignment(TextAlignment.CENTER));
 
 
-            productosTabla.AddCell(cell = new Cell(1, 1)
+            productosTabla.AddCell(new Cell(1, 1)
                 .SetBackgroundColor(ColorConstants.GRAY)
                 .SetTextAlignment(TextAlignment.CENTER)
                 .Add(new Paragraph("Concepto / Descripcion"))
                 .SetFontSize(10)
                 .SetTextAlignment(TextAlignment.CENTER));
 
-            productosTabla.AddCell(cell = new Cell(1, 1)
+            productosTabla.AddCell(new Cell(1, 1)
                 .SetBackgroundColor(ColorConstants.GRAY)
                 .SetTextAlignment(TextAlignment.CENTER)
                 .Add(new Paragraph("P. S/Iva"))
                 .SetFontSize(10)
                 .SetTextAlignment(TextAlignment.CENTER));
 
-            productosTabla.AddCell(cell = new Cell(1, 1)
+            productosTabla.AddCell(new Cell(1, 1)
                 .SetBackgroundColor(ColorConstants.GRAY)
                 .SetTextAlignment(TextAlignment.CENTER)
                 .Add(new Paragraph("P. Unit."))
                 .SetFontSize(10)
                 .SetTextAlignment(TextAlignment.CENTER));
 
-            productosTabla.AddCell(cell = new Cell(1, 1)
+            productosTabla.AddCell(new Cell(1, 1)
                 .SetBackgroundColor(ColorConstants.GRAY)
                 .SetTextAlignment(TextAlignment.CENTER)
                 .Add(new Paragraph("Importe"))
@@ -187,19 +185,19 @@ public class Cotizaciones
                 // summed; the summary below prints the stored quote totals instead.
                 double subtotal = Math.Round(Convert.ToDouble(Articulo.Precio / ((parametroIva.Numero / 100) + 1)), 2);
                 
-                productosTabla.AddCell(cell = new Cell(1, 1)
+                productosTabla.AddCell(new Cell(1, 1)
                     .SetTextAlignment(TextAlignment.CENTER)
                     .Add(new Paragraph(Articulo.Cantidad.ToString()))
                     .SetFontSize(8)
                     .SetTextAlignment(TextAlignment.RIGHT));
 
-                productosTabla.AddCell(cell = new Cell(1, 1)
+                productosTabla.AddCell(new Cell(1, 1)
                     .SetTextAlignment(TextAlignment.CENTER)
                     .Add(new Paragraph(producto.Unidad_Sat))
                     .SetFontSize(8)
                     .SetTextAlignment(TextAlignment.LEFT));
 
-                productosTabla.AddCell(cell = new Cell(1, 1)
+                productosTabla.AddCell(new Cell(1, 1)
                      .SetTextAlignment(TextAlignment.CENTER)
                      .Add(new Paragraph(producto.Nombre))
                     .SetFontSize(8)
@@ -207,19 +205,19 @@ public class Cotizaciones
 
                 // subtotal is a double and precio a decimal, so the two columns can show a
                 // different number of decimal places for the same values.
-                productosTabla.AddCell(cell = new Cell(1, 1)
+                productosTabla.AddCell(new Cell(1, 1)
                     .SetTextAlignment(TextAlignment.CENTER)
                     .Add(new Paragraph(subtotal.ToString()))
                     .SetFontSize(8)
                     .SetTextAlignment(TextAlignment.RIGHT));
 
-                productosTabla.AddCell(cell = new Cell(1, 1)
+                productosTabla.AddCell(new Cell(1, 1)
                     .SetTextAlignment(TextAlignment.CENTER)
                      .Add(new Paragraph(precio.ToString()))
                     .SetFontSize(8)
                     .SetTextAlignment(TextAlignment.RIGHT));
 
-                productosTabla.AddCell(cell = new Cell(1, 1)
+                productosTabla.AddCell(new Cell(1, 1)
                     .SetTextAlignment(TextAlignment.CENTER)
                     .Add(new Paragraph(Articulo.Total.ToString()))
                     .SetFontSize(8)

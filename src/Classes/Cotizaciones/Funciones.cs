@@ -35,8 +35,6 @@ namespace Facturas.Classes.Cotizaciones
             // price-before-tax column for every item.
             var Iva = await db.T_Parametros.Where(u => u.Nombre == "Iva").FirstOrDefaultAsync();
 
-            PdfDocument pdf = null;
-
             // Crear un nuevo documento PDF
             using (var stream = new MemoryStream())
             {
@@ -46,7 +44,7 @@ namespace Facturas.Classes.Cotizaciones
                     // closed MemoryStream, which is why the return reads it after the using
                     // blocks.
                     writer.SetCloseStream(true); // Cierra el stream automáticamente
-                    using (pdf = new PdfDocument(writer))
+                    using (var pdf = new PdfDocument(writer))
                     {
                         Document document = new Document(pdf);
 
@@ -156,13 +154,13 @@ namespace Facturas.Classes.Cotizaciones
 
                             table.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph( Articulo.Cantidad+"")).SetFontSize(8).SetTextAlignment(TextAlignment.RIGHT));
                             table.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph( Producto.Unidad_Sat)).SetFontSize(8).SetTextAlignment(TextAlignment.LEFT));
-                            table.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph( Producto.Nombre)).SetFontSize(8).SetTextAlignment(TextAlignment.LEFT)); ;
-                            table.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph(precioSinIvaRedondeado + "")).SetFontSize(8).SetTextAlignment(TextAlignment.RIGHT)); ;
+                            table.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph( Producto.Nombre)).SetFontSize(8).SetTextAlignment(TextAlignment.LEFT));
+                            table.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph(precioSinIvaRedondeado + "")).SetFontSize(8).SetTextAlignment(TextAlignment.RIGHT));
                             // Precio is the tax-included unit price. The P. S/Iva column above is
                             // derived from it.
-                            table.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph( Articulo.Precio + "")).SetFontSize(8).SetTextAlignment(TextAlignment.RIGHT)); ;
+                            table.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph( Articulo.Precio + "")).SetFontSize(8).SetTextAlignment(TextAlignment.RIGHT));
                             // Total is printed as stored, not recomputed as Cantidad × Precio.
-                            table.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph( Articulo.Total+"")).SetFontSize(8).SetTextAlignment(TextAlignment.RIGHT)); ;
+                            table.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph( Articulo.Total+"")).SetFontSize(8).SetTextAlignment(TextAlignment.RIGHT));
 
                         }
 
@@ -177,15 +175,15 @@ namespace Facturas.Classes.Cotizaciones
                         totales.SetWidth(100);
                         totales.SetHorizontalAlignment(HorizontalAlignment.CENTER);
 
-                        totales.AddCell(new Cell(1, 1).SetBackgroundColor(ColorConstants.GRAY).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph("Subtotal: ")).SetFontSize(10).SetTextAlignment(TextAlignment.RIGHT)); ;
-                        totales.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph(Cotizacion.Subtotal + "")).SetFontSize(10).SetTextAlignment(TextAlignment.RIGHT)); ;
+                        totales.AddCell(new Cell(1, 1).SetBackgroundColor(ColorConstants.GRAY).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph("Subtotal: ")).SetFontSize(10).SetTextAlignment(TextAlignment.RIGHT));
+                        totales.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph(Cotizacion.Subtotal + "")).SetFontSize(10).SetTextAlignment(TextAlignment.RIGHT));
 
 
-                        totales.AddCell(new Cell(1, 1).SetBackgroundColor(ColorConstants.GRAY).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph("IVA: ")).SetFontSize(10).SetTextAlignment(TextAlignment.RIGHT)); ;
-                        totales.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph(Cotizacion.Iva + "")).SetFontSize(10).SetTextAlignment(TextAlignment.RIGHT)); ;
+                        totales.AddCell(new Cell(1, 1).SetBackgroundColor(ColorConstants.GRAY).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph("IVA: ")).SetFontSize(10).SetTextAlignment(TextAlignment.RIGHT));
+                        totales.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph(Cotizacion.Iva + "")).SetFontSize(10).SetTextAlignment(TextAlignment.RIGHT));
 
-                        totales.AddCell(new Cell(1, 1).SetBackgroundColor(ColorConstants.GRAY).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph("TOTAL: ")).SetFontSize(10).SetTextAlignment(TextAlignment.RIGHT)); ;
-                        totales.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph(Cotizacion.Total + "")).SetFontSize(10).SetTextAlignment(TextAlignment.RIGHT)); ;
+                        totales.AddCell(new Cell(1, 1).SetBackgroundColor(ColorConstants.GRAY).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph("TOTAL: ")).SetFontSize(10).SetTextAlignment(TextAlignment.RIGHT));
+                        totales.AddCell(new Cell(1, 1).SetTextAlignment(TextAlignment.CENTER).Add(new Paragraph(Cotizacion.Total + "")).SetFontSize(10).SetTextAlignment(TextAlignment.RIGHT));
                         document.Add(totales);
 
                         // Cerrar el documento
