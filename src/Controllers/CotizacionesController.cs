@@ -227,9 +227,10 @@ namespace Facturas.Controllers
                         {
                             var Articulos = await db.T_Cotizaciones_Articulos.Where(u => u.Cotizacion_Id == cotizacion!.Id && u.Eliminado == false).ToListAsync();
                             var suma = Math.Round(Articulos.Sum(u => u.Subtotal)!.Value, 2);
-                            cotizacion!.SubtotalAntesDescuento = Math.Round(suma, 2);
-                            cotizacion!.Impuestos = Math.Round((double)(Math.Round(Articulos.Sum(u => u.Total)!.Value, 2) - suma), 2);
-                            cotizacion!.IvaTotal = Math.Round(Articulos.Sum(u => u.Total)!.Value, 2);
+                            var total = Math.Round(Articulos.Sum(u => u.Total)!.Value, 2);
+                            cotizacion!.SubtotalAntesDescuento = suma;
+                            cotizacion!.Impuestos = Math.Round((double)(total - suma), 2);
+                            cotizacion!.IvaTotal = total;
 
                             await db.SaveChangesAsync();
                             await transaction.CommitAsync();
